@@ -1,0 +1,14 @@
+namespace ImmerseLib.ViewModel
+{
+    /// <summary>
+    /// States of an update check, from not started to its result.
+    /// </summary>
+    public enum CheckingState
+    {
+        NotStarted,
+        Retrieving,
+        NoUpdate,
+        UpdateExists,
+        ConnectionError,
+    }
+}
