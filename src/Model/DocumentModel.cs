@@ -1,5 +1,6 @@
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
+using ICSharpCode.AvalonEdit.Folding;
 using ImmerseLib.Util;
 using System;
 using System.Diagnostics;
@@ -184,6 +185,7 @@ namespace ImmerseLib.Model
 				Document = _te.Document;
 				_te.Document.Changed += this.DocumentContentChanged;
 				_documentNotes = new DocumentNotes(Document);
+				_documentNotes.setFoldingManager(FoldingManager.Install(_te.TextArea));
 			}
 
 			Instance = this;
@@ -201,7 +203,10 @@ namespace ImmerseLib.Model
 		private void _te_DocumentChanged(object sender, EventArgs e)
 		{
 			Document = _te.Document;
+			if (_documentNotes != null)
+				FoldingManager.Uninstall(_documentNotes.FoldingManager);
 			_documentNotes = new DocumentNotes(Document);
+			_documentNotes.setFoldingManager(FoldingManager.Install(_te.TextArea));
 			DocEdited = false;
 			sw.Restart();
 			WordCount = getWordcount(Document.Text);

@@ -10,7 +10,6 @@ using System.Diagnostics;
 
 namespace ImmerseLib.Model
 {
-    public delegate void NoteSectionChangedEventHandler(object sender, DocumentChangeEventArgs e);
     public class DocumentNotes : BaseModel
     {
         private const char openChar = '{';
@@ -103,7 +102,8 @@ namespace ImmerseLib.Model
             bool forceUpdate = false;
             if (e.InsertionLength > 0)
             {
-                // Assumes setFoldingManager was already called; with a null manager this throws.
+                // DocumentModel calls setFoldingManager right after construction; without a
+                // manager this throws.
                 if (this._foldingManager.GetFoldingsAt(e.Offset + e.InsertionLength).Count > 0)
                 {
                     forceUpdate = true;
@@ -299,8 +299,6 @@ namespace ImmerseLib.Model
         }
     }
 
-
-    public delegate void NoteDeletedEventHandler(object sender, EventArgs e);
 
     public class DocumentNote : BaseModel
     {

@@ -15,7 +15,6 @@ using NHunspell;
 using ImmerseLib.Util;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using ICSharpCode.AvalonEdit.CodeCompletion;
 
 namespace ImmerseLib.Model
 {

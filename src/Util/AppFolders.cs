@@ -147,6 +147,7 @@ namespace ImmerseLib.Util
  
             // Ensure that the paths exist
             initialiseFolders();
+            Logger.SetLogDirectory(_logsDirectory);
 
             Logger.Log(LogLevel.Info, "AppFolders initialised.");
         }

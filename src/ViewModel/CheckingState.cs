@@ -5,7 +5,7 @@ namespace ImmerseLib.ViewModel
     /// </summary>
     public enum CheckingState
     {
-        NotStarted,
+        Idle,
         Retrieving,
         NoUpdate,
         UpdateExists,

@@ -1,0 +1,11 @@
+using ImmerseLib.Model;
+
+namespace ImmerseLib.ViewModel
+{
+    /// <summary>
+    /// Base for view models; the change notices come from BaseModel.
+    /// </summary>
+    public abstract class ViewModelBase : BaseModel
+    {
+    }
+}
