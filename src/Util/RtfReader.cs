@@ -37,6 +37,7 @@ namespace ImmerseLib.Util
                     rtfTree.LoadRtfFile(fileName);
                     var firstNode = rtfTree.RootNode.FirstChild.SelectSingleChildGroup("*");
                     if (firstNode.ChildNodes[2].NodeKey.StartsWith("ImmersEd")) return true;
+                    return false;
                 }
                 catch
                 {
@@ -220,12 +221,13 @@ namespace ImmerseLib.Util
         }
 
         /// <summary>
-        /// The size is written in half-points, so 12 gives \fs24. The loop then copies text up to
+        /// The body opens with \pard, where ConvertToText starts reading it back. The size is
+        /// written in half-points, so 12 gives \fs24. The loop then copies text up to
         /// the next '*' or '_' and turns each marker into a style toggle.
         /// </summary>
         public static String convertToRtf(string text, string fontName, double fontSize)
         {
-            string fontSizeCommand = "\\f0" + "\\fs" + (fontSize * 2);
+            string fontSizeCommand = "\\pard\\f0" + "\\fs" + (fontSize * 2);
             string boldCommand = "\\b";
             string italicCommand = "\\i";
             string rtf = string.Format(@"{{\rtf1{{\fonttbl{{\f0 {0};}}}}{{\*\generator ImmersEd {1};}}", fontName, Utils.VersionString);
