@@ -1,0 +1,58 @@
+/*
+ * Stand-in for the update server that the library's placeholder host names (updates.example). It
+ * serves latest.cfg under the path of UpdateCheckViewModel's updateURL and stores each crash report
+ * that Logger.SendLogToServer posts as a file in the reports folder. Point the placeholder host at
+ * this machine in the hosts file; the port is the first argument (80 if none is given).
+ */
+using System;
+using System.IO;
+using System.Net;
+using System.Text;
+
+namespace UpdateServer
+{
+    class Program
+    {
+        const string updatePath = "/immersed_files/latest.cfg";
+        const string crashReportPath = "/immersed_files/crashreport";
+
+        static void Main(string[] args)
+        {
+            string port = args.Length > 0 ? args[0] : "80";
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            string reports = Path.Combine(folder, "reports");
+            Directory.CreateDirectory(reports);
+
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://+:" + port + "/immersed_files/");
+            listener.Start();
+            Console.WriteLine("Serving {0} and {1} on port {2}", updatePath, crashReportPath, port);
+
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                HttpListenerRequest request = context.Request;
+                byte[] answer;
+                if (request.HttpMethod == "GET" && request.Url.AbsolutePath == updatePath)
+                {
+                    answer = File.ReadAllBytes(Path.Combine(folder, "latest.cfg"));
+                }
+                else if (request.HttpMethod == "POST" && request.Url.AbsolutePath == crashReportPath)
+                {
+                    string report = new StreamReader(request.InputStream, request.ContentEncoding).ReadToEnd();
+                    string file = Path.Combine(reports, "crash-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".log");
+                    File.WriteAllText(file, report);
+                    Console.WriteLine("Stored crash report {0}", file);
+                    answer = Encoding.UTF8.GetBytes("Stored");
+                }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                    answer = Encoding.UTF8.GetBytes("Not found");
+                }
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+            }
+        }
+    }
+}
