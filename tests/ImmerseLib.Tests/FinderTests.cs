@@ -1,0 +1,29 @@
+using ICSharpCode.AvalonEdit.Document;
+using ImmerseLib.Model;
+using Xunit;
+
+namespace ImmerseLib.Tests
+{
+    public class FinderTests
+    {
+        [Fact]
+        public void ReplaceAllCountsAndReplacesEveryMatch()
+        {
+            TextDocument document = new TextDocument("A cat, the Cat and concatenate.");
+            Finder finder = new Finder(document);
+
+            Assert.Equal(3, finder.replaceAll("cat", "dog"));
+            Assert.Equal("A dog, the dog and condogenate.", document.Text);
+        }
+
+        [Fact]
+        public void WholeWordsAndMatchCaseNarrowTheMatches()
+        {
+            TextDocument document = new TextDocument("the cat and Cat in concat cat ");
+            Finder finder = new Finder(document) { MatchWholeWords = true, MatchCase = true };
+
+            Assert.Equal(2, finder.replaceAll("cat", "dog"));
+            Assert.Equal("the dog and Cat in concat dog ", document.Text);
+        }
+    }
+}
