@@ -66,7 +66,8 @@ namespace ImmersEdExample
         }
 
         /// <summary>
-        /// Opens the file named on the command line, else the last file when resuming is on, and
+        /// Opens the file named on the command line, else the last file when resuming is on, else a
+        /// new document (which also sets the encoding a text file is saved in), and
         /// checks for updates when it is on and a day has passed since the last check.
         /// </summary>
         private void MainWindow_Loaded(object sender, RoutedEventArgs e)
@@ -80,6 +81,10 @@ namespace ImmersEdExample
             else if (AppSettings.instance.getBool(AppSettings.CFG_FILE_RESUME) && File.Exists(lastFile))
             {
                 docModel.loadDocument(lastFile);
+            }
+            else
+            {
+                docModel.NewDocument();
             }
             textEditor.Focus();
 

@@ -316,6 +316,7 @@ namespace ImmerseLib.ViewModel
             // _vt must be assigned before updateThemeValues runs, because the property setters it
             // calls read from or write to the store.
             _vt = VisualTheme.Instance;
+            _vt.SettingsChange += _vt_SettingsChange;
 
             _originalVisualTheme = _vt.getActiveTheme();
             //retrieve the original value that, in case of a cancelled dialog,
