@@ -13,7 +13,6 @@ namespace ICSharpCode.AvalonEdit.Document
     {
         int Offset { get; }
         int Length { get; }
-        int EndOffset { get; }
     }
 
     public struct TextLocation
@@ -30,18 +29,16 @@ namespace ICSharpCode.AvalonEdit.Document
     }
 
     /// <summary>
-    /// One line of the document, without its line break; LineNumber counts from 1.
+    /// One line of the document, without its line break.
     /// </summary>
     public sealed class DocumentLine : ISegment
     {
-        internal DocumentLine(int lineNumber, int offset, int length)
+        internal DocumentLine(int offset, int length)
         {
-            LineNumber = lineNumber;
             Offset = offset;
             Length = length;
         }
 
-        public int LineNumber { get; private set; }
         public int Offset { get; private set; }
         public int Length { get; private set; }
         public int EndOffset { get { return Offset + Length; } }
@@ -227,7 +224,7 @@ namespace ICSharpCode.AvalonEdit.Document
                     end--;
                 }
             }
-            return new DocumentLine(number, start, end - start);
+            return new DocumentLine(start, end - start);
         }
 
         public DocumentLine GetLineByOffset(int offset)

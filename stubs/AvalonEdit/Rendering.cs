@@ -130,12 +130,10 @@ namespace ICSharpCode.AvalonEdit.Rendering
     {
         protected VisualLineElement(int visualLength, int documentLength)
         {
-            VisualLength = visualLength;
             DocumentLength = documentLength;
             TextRunProperties = new VisualLineElementTextRunProperties();
         }
 
-        public int VisualLength { get; private set; }
         public int DocumentLength { get; private set; }
         public VisualLineElementTextRunProperties TextRunProperties { get; private set; }
 
