@@ -8,8 +8,8 @@ using System.Windows;
 namespace ImmerseLib.Model
 {
     /// <summary>
-    /// Finds text in one TextDocument. Search position, last match offset and matched text are
-    /// static, so every Finder instance shares them.
+    /// Finds text in one TextDocument. Search position, last match offset and matched text belong
+    /// to this Finder.
     /// </summary>
     public class Finder
     {
@@ -40,9 +40,9 @@ namespace ImmerseLib.Model
             FindUpdate(this, e);
         }
 
-        static string foundText = null;
-        static int foundOffset = -1;
-        static int findStart = -1;
+        string foundText = null;
+        int foundOffset = -1;
+        int findStart = -1;
 
         /**
          * Preform the specified text replacement - ONLY if the current search result matches other replacement input.
@@ -51,11 +51,12 @@ namespace ImmerseLib.Model
          * */
         public bool doReplace(bool sendUpdate, string replaceText)
         {
-            // A non-empty foundText means the last find succeeded, so the text at foundOffset is
+            // A non-empty foundText that still matches FindString means the text at foundOffset is
             // what gets replaced.
-            if(foundText != null && !string.IsNullOrEmpty(foundText)) {
+            if(!string.IsNullOrEmpty(foundText) && string.Equals(foundText, FindString, MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)) {
                 // we have selected text to replace, so replace it!
                 document.Replace(foundOffset, foundText.Length, replaceText);
+                findStart = foundOffset + replaceText.Length;
                 // Searches again for the replaced text, not replaceText, moving on to the next
                 // occurrence after the replacement.
                 doFind(sendUpdate, foundText, false);
@@ -82,9 +83,9 @@ namespace ImmerseLib.Model
         public void findPrev(string toFind, int startIndex)
         {
             // Steps back one so the match that ends at the caret is not found again. A start of 0
-            // or 1 wraps to the last character, e.g. startIndex 1 with a 50-char document gives
-            // 49.
-            findStart = startIndex-1 <= 0 ? document.TextLength - 1 : startIndex - 1;
+            // or 1 wraps to the end of the text, e.g. startIndex 1 with a 50-char document gives
+            // 50.
+            findStart = startIndex-1 <= 0 ? document.TextLength : startIndex - 1;
             doFind(true, toFind, true);
         }
 
@@ -111,9 +112,8 @@ namespace ImmerseLib.Model
 
             // Escape the find string as it might contain escape-worthy characters that we may miss out on otherwise
             if(MatchWholeWords) {
-                // Include a character in the regex test that forces whole words to match (spaces, end of line..)
-                // This method permits simplified find text even if there is some complexity in the text surrounding it.
-                toFind = @"[^\w]" + Regex.Escape(toFind.Trim()) + @"[^\w]";
+                // No word character may stand just before or after the match; the neighbours are not consumed.
+                toFind = @"(?<!\w)" + Regex.Escape(toFind.Trim()) + @"(?!\w)";
             }else {
                 // Escaping makes the search literal, so "a.b" matches only those three characters.
                 toFind = Regex.Escape(toFind);
@@ -133,18 +133,13 @@ namespace ImmerseLib.Model
             Match matchOpportunity = searchText.Match(document.Text, startPos);
 
             if(matchOpportunity.Success) {
-                if(!MatchWholeWords) {
-                    // Without whole-word matching the match begins exactly at the found text.
-                    return matchOpportunity.Index;
-                }else {
-                    // +1 to account for replacing the dummy characters that always surround the found word (see above)
-                    return matchOpportunity.Index + 1;
-                }
+                // The match begins exactly at the found text.
+                return matchOpportunity.Index;
             }else { 
                 // the search string was not found. Determine if we should search again (wrap around doc) or bail out
-                if(backwards && startPos != document.TextLength - 1) {
+                if(backwards && startPos != document.TextLength) {
                     // search again from the end
-                    return find(toFind, document.TextLength - 1, backwards);
+                    return find(toFind, document.TextLength, backwards);
                 }else if (!backwards && startPos != 0) {
                     // search again from the start
                     return find(toFind, 0, backwards);
@@ -214,14 +209,6 @@ namespace ImmerseLib.Model
         {
             // Reset the search offset
             findStart = 0;
-
-            // If 'match whole words' is selected, the find string will have special strings surrounding it.
-            // Place the same dummy strings in the replace text to account for this.
-            if(MatchWholeWords) {
-                // Whole-word matches consume one boundary character on each side, so a space is
-                // put back in their place.
-                replaceText = " " + replaceText + " ";
-            }
 
             // Create the text matcher using the current options
             Regex searchText = getFindRegex(findText, false);

@@ -19,11 +19,11 @@ namespace ImmerseLib.Tests
         [Fact]
         public void WholeWordsAndMatchCaseNarrowTheMatches()
         {
-            TextDocument document = new TextDocument("the cat and Cat in concat cat ");
+            TextDocument document = new TextDocument("cat.\ncat and Cat in concat, cat");
             Finder finder = new Finder(document) { MatchWholeWords = true, MatchCase = true };
 
-            Assert.Equal(2, finder.replaceAll("cat", "dog"));
-            Assert.Equal("the dog and Cat in concat dog ", document.Text);
+            Assert.Equal(3, finder.replaceAll("cat", "dog"));
+            Assert.Equal("dog.\ndog and Cat in concat, dog", document.Text);
         }
     }
 }
