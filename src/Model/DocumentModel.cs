@@ -65,7 +65,7 @@ namespace ImmerseLib.Model
 		bool _docEdited;
 		Stopwatch sw = new Stopwatch();
 		static readonly Encoding defaultEncoding = Encoding.UTF8;
-		Encoding fileEncoding = null;
+		Encoding fileEncoding = defaultEncoding;
 		int _wordCount;
 		int _paragraphCount;
 		DocumentNotes _documentNotes;
@@ -270,13 +270,13 @@ namespace ImmerseLib.Model
 						{
 							Logger.Log(LogLevel.Info, "File reported as UTF8, checking for validity.");
 							fileEncoding = new UTF8Encoding(true, true);
-							reader = new StreamReader(stream, fileEncoding);
 						}
 						else
 						{
 							fileEncoding = reader.CurrentEncoding;
 						}
 						stream.Seek(0, SeekOrigin.Begin);
+						reader = new StreamReader(stream, fileEncoding);
 						string fullText;
 						try
 						{

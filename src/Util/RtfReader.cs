@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Net.Sgoliver.NRtfTree.Core;
 using System.Text;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace ImmerseLib.Util
 {
@@ -222,12 +223,13 @@ namespace ImmerseLib.Util
 
         /// <summary>
         /// The body opens with \pard, where ConvertToText starts reading it back. The size is
-        /// written in half-points, so 12 gives \fs24. The loop then copies text up to
-        /// the next '*' or '_' and turns each marker into a style toggle.
+        /// written in whole half-points, so 12 gives \fs24. The loop then copies text up to
+        /// the next '*' or '_', with \, { and } escaped and each line break as \par, and turns
+        /// each marker into a style toggle.
         /// </summary>
         public static String convertToRtf(string text, string fontName, double fontSize)
         {
-            string fontSizeCommand = "\\pard\\f0" + "\\fs" + (fontSize * 2);
+            string fontSizeCommand = "\\pard\\f0" + "\\fs" + (int)Math.Round(fontSize * 2);
             string boldCommand = "\\b";
             string italicCommand = "\\i";
             string rtf = string.Format(@"{{\rtf1{{\fonttbl{{\f0 {0};}}}}{{\*\generator ImmersEd {1};}}", fontName, Utils.VersionString);
@@ -252,7 +254,7 @@ namespace ImmerseLib.Util
 
                 if (curIndex < index)
                 {
-                    res += (Utils.getUnicodeEscapedString(line.Substring(curIndex, index - curIndex)).Replace(Environment.NewLine, @"\par "));
+                    res += Regex.Replace(Utils.getUnicodeEscapedString(line.Substring(curIndex, index - curIndex).Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}")), "\r\n|\n|\r", @"\par ");
                     curIndex = index;
                 }
                 // The first '*' writes "\b " and the next writes "\b0 ". Trace for "a *b* c": "a

@@ -16,12 +16,15 @@ namespace ImmerseLib.Tests
         [Fact]
         public void SavedRtfReadsBackAsTheSameMarkedUpText()
         {
-            string text = "First *bold* words" + Environment.NewLine + "Second _italic_ café";
+            string text = "First *bold* words" + Environment.NewLine + "Second _italic_ café" + Environment.NewLine + @"Hi {: a note :} C:\temp\file ok";
 
             string rtf = RtfReader.convertToRtf(text, "Courier New", 12);
 
             Assert.Contains(@"\fs24", rtf);
             Assert.Equal(text, readBack(rtf));
+            // Any line break is a paragraph; a fractional size is written in whole half-points.
+            string n = Environment.NewLine;
+            Assert.Equal("a" + n + "b" + n + "c" + n + "d", readBack(RtfReader.convertToRtf("a\nb\rc\r\nd", "Arial", 12.25)));
         }
 
         [Fact]
