@@ -206,6 +206,7 @@ namespace ImmerseLib.View {
             if (spellCheckVM.SpellCheckActive) {
                 // The renderer is removed and added again so that the view redraws the underlines.
                 // Remove has no effect if the renderer was not present.
+                spellCheck();
                 richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
                 richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
             }
@@ -219,7 +220,7 @@ namespace ImmerseLib.View {
         private void spellchecker_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             if (e.PropertyName.Equals("SpellCheckActive")) {
                 if (((SpellCheckSettingsViewModel)sender).SpellCheckActive)
-                    richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
+                    updateSpellingErrors();
                 else 
                     richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
             } else if (e.PropertyName.Equals("CurrDict")) {
@@ -368,7 +369,7 @@ namespace ImmerseLib.View {
             // the document.
             if (p > 0) {
                 char current = textDocument.GetCharAt(p);
-                if (isValidWordChar(current)) {
+                if (isValidBoundaryChar(current)) {
                     // The scan walks left over word characters, which include apostrophe and
                     // hyphen, until it reaches a non-word character or runs before offset 0.
                     // wordEndIndex is reused here to hold the start of the word.
@@ -386,7 +387,7 @@ namespace ImmerseLib.View {
                     int wordLength = wordStartIndex;
                     // The end is stepped back over the exclusive end position, and over any
                     // trailing apostrophes or hyphens, until it rests on a letter or digit. This
-                    // is always reached because the character at p is a word character.
+                    // is always reached because the character at p is a letter or digit.
                     while (wordLength == textDocument.TextLength || !isValidBoundaryChar(textDocument.GetCharAt(wordLength)))
                         wordLength--;
 
