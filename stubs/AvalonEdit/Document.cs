@@ -109,7 +109,8 @@ namespace ICSharpCode.AvalonEdit.Document
     public class UndoStack
     {
         /// <summary>
-        /// The stand-in keeps no undo history (the edit box has its own), so there is nothing to clear.
+        /// The stand-in keeps no undo history here: the edit box has its own, which the editor clears
+        /// when it is given a document.
         /// </summary>
         public void ClearAll()
         {

@@ -2,7 +2,8 @@
  * Stand-in for AvalonEdit's TextEditor control (ICSharpCode.AvalonEdit). It shows and edits its
  * TextDocument through a plain TextBox kept in step both ways: typing reaches the document as one
  * Replace with the right offsets, and changes made to the document by code reach the box. The
- * context menu that opens is the editor's own.
+ * context menu that opens is the editor's own, and a document set on the editor starts with an
+ * empty undo history.
  */
 using System;
 using System.Windows;
@@ -59,6 +60,7 @@ namespace ICSharpCode.AvalonEdit
             TextArea = new TextArea(this);
             box.SetBinding(ContextMenuProperty, new Binding("ContextMenu") { Source = this });
             box.SetBinding(BackgroundProperty, new Binding("Background") { Source = this });
+            box.SetBinding(ForegroundProperty, new Binding("Foreground") { Source = this });
             box.TextChanged += box_TextChanged;
             Content = box;
             Document = new TextDocument();
@@ -84,6 +86,9 @@ namespace ICSharpCode.AvalonEdit
                 document = value;
                 document.Changed += document_Changed;
                 showDocument();
+                // Turning undo off clears the box's undo history.
+                box.IsUndoEnabled = false;
+                box.IsUndoEnabled = true;
                 if (DocumentChanged != null)
                 {
                     DocumentChanged(this, EventArgs.Empty);
@@ -147,8 +152,8 @@ namespace ICSharpCode.AvalonEdit
         }
 
         /// <summary>
-        /// Hands the box's edit to the document as one replacement: the text between the common
-        /// start and the common end of the old and new texts.
+        /// Hands each of the box's edits to the document as one replacement, at the offset where
+        /// it was made.
         /// </summary>
         void box_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -156,21 +161,11 @@ namespace ICSharpCode.AvalonEdit
             {
                 return;
             }
-            string oldText = document.Text;
-            string newText = box.Text;
-            int start = 0;
-            while (start < oldText.Length && start < newText.Length && oldText[start] == newText[start])
-            {
-                start++;
-            }
-            int end = 0;
-            while (end < oldText.Length - start && end < newText.Length - start
-                && oldText[oldText.Length - 1 - end] == newText[newText.Length - 1 - end])
-            {
-                end++;
-            }
             updating = true;
-            document.Replace(start, oldText.Length - start - end, newText.Substring(start, newText.Length - start - end));
+            foreach (TextChange change in e.Changes)
+            {
+                document.Replace(change.Offset, change.RemovedLength, box.Text.Substring(change.Offset, change.AddedLength));
+            }
             updating = false;
         }
 
