@@ -134,10 +134,10 @@ namespace ImmerseLib
                 tew.Owner = Window.GetWindow(this);
 
                 bool? result = tew.ShowDialog();
-                if (result.HasValue && result.Value && !string.IsNullOrEmpty(tew.Text))
+                int target;
+                if (result.HasValue && result.Value && int.TryParse(tew.Text, out target))
                 {
-                    // Parse throws on text that is not a whole number.
-                    _stVM.TargetWordCount = int.Parse(tew.Text);
+                    _stVM.TargetWordCount = target;
                 }
             };
 

@@ -189,6 +189,7 @@ namespace ImmerseLib
         private void resetTheme(object sender, RoutedEventArgs e)
         {
             _vtVM.resetTheme();
+            this.populateFontTextBox();
         }
 
         //Switch theme on selection change

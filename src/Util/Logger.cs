@@ -1,6 +1,6 @@
 /*
- * Keeps every log entry in memory from the first call, since AppFolders logs before the folders
- * are known. Once AppFolders hands over the logs folder, the entries so far and every later one are
+ * Keeps every log entry of level Info and above in memory from the first call, since AppFolders
+ * logs before the folders are known; Trace and Debug entries are left out. Once AppFolders hands over the logs folder, the entries so far and every later one are
  * also written to a log file there. The whole text can be shown or sent as a crash report.
  */
 using System;
@@ -27,6 +27,10 @@ namespace ImmerseLib.Util
 
         public static void Log(LogLevel level, LogCategory category, string message)
         {
+            if (level < LogLevel.Info)
+            {
+                return;
+            }
             string entry = string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1} {2}: {3}", DateTime.Now, level, category, message);
             lock (sync)
             {

@@ -411,17 +411,19 @@ namespace ImmerseLib.ViewModel
         internal void deleteTheme(string themeName)
         {
             _vt.deleteTheme(themeName);
+            _vt.save();
         }
 
         internal void copyCurrentThemeAs(string themeName)
         {
             _vt.copyCurrentThemeAs(themeName);
+            _vt.save();
         }
 
         internal void renameTheme(string oldName, string newName)
         {
             _vt.renameTheme(oldName, newName);
-
+            _vt.save();
         }
 
         internal void saveTheme()
@@ -434,6 +436,7 @@ namespace ImmerseLib.ViewModel
             _vt.setValue("editorColour",      EditorFontColor);
             _vt.setValue("backgroundColour",  BackgroundColor);
             _vt.setValue("pageColour",        PageColor);
+            _vt.save();
         }
 
         internal void resetTheme()
