@@ -1,7 +1,8 @@
 /*
  * Keeps every log entry of level Info and above in memory from the first call, since AppFolders
- * logs before the folders are known; Trace and Debug entries are left out. Once AppFolders hands over the logs folder, the entries so far and every later one are
- * also written to a log file there. The whole text can be shown or sent as a crash report.
+ * logs before the folders are known; Trace and Debug entries are left out. Once AppFolders hands
+ * over the logs folder, the entries so far and every later one are also written to a log file
+ * there. The whole text can be shown or sent as a crash report.
  */
 using System;
 using System.IO;
