@@ -37,6 +37,7 @@ namespace ImmerseLib
 
             UpdateVM = updateCheckViewModel;
             UpdateVM.PropertyChanged += UpdateVM_PropertyChanged; //we need status updates
+            Closed += (s, e) => UpdateVM.PropertyChanged -= UpdateVM_PropertyChanged;
 
             //Now initiate the check if we don't have one running already, and initialize with the
             //correct state if it is the case.

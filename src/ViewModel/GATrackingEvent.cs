@@ -175,13 +175,13 @@ namespace ImmerseLib.ViewModel
 
         /// <summary>
         /// Sends the hit synchronously and blocks the caller until a response or a failure. The
-        /// response body is never read, and every exception is swallowed, so tracking cannot
+        /// response is closed unread, and every exception is swallowed, so tracking cannot
         /// interrupt the caller.
         /// </summary>
         public void Fire() {
             try {
                 var request = WebRequest.Create(GATrackingEventURI);
-                request.GetResponse();
+                request.GetResponse().Close();
             } catch { } //It's not the end of the world if we miss a google analytics request. Swallow the exception and pretend like it didn't happen.
         }
     }

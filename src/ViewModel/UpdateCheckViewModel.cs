@@ -9,7 +9,7 @@ namespace ImmerseLib.ViewModel
 {
 	public class UpdateCheckViewModel : ViewModelBase
 	{
-		private string updateURL = "http://updates.example/immersed_files/latest.cfg";
+		private string updateURL = "https://updates.example/immersed_files/latest.cfg";
 
 		private CheckingState _state;
 		private HttpWebRequest request;
@@ -74,37 +74,38 @@ namespace ImmerseLib.ViewModel
 		{
 			try
 			{
-				HttpWebResponse webRes = (HttpWebResponse)request.EndGetResponse(result);
-
-				if (webRes.StatusCode != HttpStatusCode.OK)
+				using (HttpWebResponse webRes = (HttpWebResponse)request.EndGetResponse(result))
 				{
-					State = CheckingState.ConnectionError;
-				}
-				else
-				{
-					Nini.Config.IniConfigSource source = new Nini.Config.IniConfigSource();
-					Nini.Config.IConfig cfg;
-					Version currentversion = Utils.ApplicationAssembly.GetName().Version;
-					
-					source.Load(webRes.GetResponseStream());
-
-					cfg = source.Configs["Version"];
-
-					var majorVersion = cfg.GetInt("Major");
-					var minorVersion = cfg.GetInt("Minor");
-					var buildVersion = cfg.GetInt("Build");
-					var revisionVersion = cfg.GetInt("Revision");
-                    UpdateVersion = String.Format("{0}.{1}.{2}", majorVersion, minorVersion, buildVersion);
-					DownloadUrl = cfg.GetString("Url");
-					ChangeLog = cfg.GetString("ChangeLog").Replace("<br>", Environment.NewLine);
-
-					long updateVerNum = majorVersion * 100000000 + minorVersion * 1000000 + buildVersion * 10000 + revisionVersion * 100;
-					long currentVerNum = currentversion.Major * 100000000 + currentversion.Minor * 1000000 + currentversion.Build * 10000 + currentversion.Revision * 100;
-
-					if (updateVerNum > currentVerNum)
-						State = CheckingState.UpdateExists;
+					if (webRes.StatusCode != HttpStatusCode.OK)
+					{
+						State = CheckingState.ConnectionError;
+					}
 					else
-						State = CheckingState.NoUpdate;
+					{
+						Nini.Config.IniConfigSource source = new Nini.Config.IniConfigSource();
+						Nini.Config.IConfig cfg;
+						Version currentversion = Utils.ApplicationAssembly.GetName().Version;
+					
+						source.Load(webRes.GetResponseStream());
+
+						cfg = source.Configs["Version"];
+
+						var majorVersion = cfg.GetInt("Major");
+						var minorVersion = cfg.GetInt("Minor");
+						var buildVersion = cfg.GetInt("Build");
+						var revisionVersion = cfg.GetInt("Revision");
+						UpdateVersion = String.Format("{0}.{1}.{2}", majorVersion, minorVersion, buildVersion);
+						DownloadUrl = cfg.GetString("Url");
+						ChangeLog = cfg.GetString("ChangeLog").Replace("<br>", Environment.NewLine);
+
+						long updateVerNum = majorVersion * 100000000 + minorVersion * 1000000 + buildVersion * 10000 + revisionVersion * 100;
+						long currentVerNum = currentversion.Major * 100000000 + currentversion.Minor * 1000000 + currentversion.Build * 10000 + currentversion.Revision * 100;
+
+						if (updateVerNum > currentVerNum)
+							State = CheckingState.UpdateExists;
+						else
+							State = CheckingState.NoUpdate;
+					}
 				}
 			}
 			catch

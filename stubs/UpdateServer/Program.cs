@@ -2,7 +2,8 @@
  * Stand-in for the update server that the library's placeholder host names (updates.example). It
  * serves latest.cfg under the path of UpdateCheckViewModel's updateURL and stores each crash report
  * that Logger.SendLogToServer posts as a file in the reports folder. Point the placeholder host at
- * this machine in the hosts file; the port is the first argument (80 if none is given).
+ * this machine in the hosts file. The update check comes over HTTPS, on the port given as the
+ * second argument (443 if none is given), and crash reports over HTTP, on the first (80).
  */
 using System;
 using System.IO;
@@ -19,14 +20,16 @@ namespace UpdateServer
         static void Main(string[] args)
         {
             string port = args.Length > 0 ? args[0] : "80";
+            string httpsPort = args.Length > 1 ? args[1] : "443";
             string folder = AppDomain.CurrentDomain.BaseDirectory;
             string reports = Path.Combine(folder, "reports");
             Directory.CreateDirectory(reports);
 
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://+:" + port + "/immersed_files/");
+            listener.Prefixes.Add("https://+:" + httpsPort + "/immersed_files/");
             listener.Start();
-            Console.WriteLine("Serving {0} and {1} on port {2}", updatePath, crashReportPath, port);
+            Console.WriteLine("Serving {0} and {1} on ports {2} and {3}", updatePath, crashReportPath, port, httpsPort);
 
             while (true)
             {
