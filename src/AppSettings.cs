@@ -233,7 +233,7 @@ namespace ImmerseLib
 
         /// <summary>
         /// Moves the file to the front with any duplicates removed. When more than four remain, the
-        /// entry at index 3 is dropped before the insert.
+        /// oldest entry is dropped before the insert.
         /// </summary>
         public void addFileToHistory(string file)
         {
@@ -244,7 +244,7 @@ namespace ImmerseLib
             }
             if (fileHistory.Count > 4)
             {
-                fileHistory.RemoveAt(3);
+                fileHistory.RemoveAt(fileHistory.Count - 1);
             } 
             fileHistory.Insert(0, file);
             setValue(CFG_FILE_HISTORY, fileHistory);
