@@ -29,10 +29,10 @@ namespace ImmerseLib
 
         #region Dependency Properties
         /// <summary>
-        /// Registered without metadata, so its default is false.
+        /// Defaults to false; a change arranges the panel again, however it is set.
         /// </summary>
         public static readonly DependencyProperty ReverseOrderProperty =
-            DependencyProperty.Register("ReverseOrder", typeof(bool), typeof(ReversibleStackPanel));
+            DependencyProperty.Register("ReverseOrder", typeof(bool), typeof(ReversibleStackPanel), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsArrange));
 
 
         #endregion
@@ -114,8 +114,9 @@ namespace ImmerseLib
                                 // proportion to what it asked for. Example: 300 available and 100
                                 // unconstrained leaves 200. Constrained children that asked for
                                 // 150 and 250 (a total of 500, which is over 300) get 150/400 ×
-                                // 200 = 75 and 250/400 × 200 = 125.
-                                double proportionalDesiredHeight = child.DesiredSize.Height / constrainableHeight;
+                                // 200 = 75 and 250/400 × 200 = 125. When they all asked for
+                                // nothing, each gets nothing.
+                                double proportionalDesiredHeight = constrainableHeight > 0 ? child.DesiredSize.Height / constrainableHeight : 0;
                                 double actualChildHeight = proportionalDesiredHeight * remainingHeight;
                                 child.Measure(new Size(availableSize.Width, actualChildHeight));
                             }
@@ -195,9 +196,9 @@ namespace ImmerseLib
                 }
             }
 
-            // A stretching panel claims the whole arrange size. Otherwise it reports the offset
-            // reached along the stacking axis, which in normal order is the stacked total: 150 for
-            // children 100 and 50 high.
+            // A stretching panel claims the whole arrange size. Otherwise it reports the stacked
+            // total along the stacking axis: 150 for children 100 and 50 high. In reverse order the
+            // offset has moved back from the far edge by that total.
             if (Orientation == Orientation.Horizontal)
             {
                 if (this.HorizontalAlignment == HorizontalAlignment.Stretch)
@@ -206,7 +207,7 @@ namespace ImmerseLib
                 }
                 else
                 {
-                    return new Size(offsetX, arrangeSize.Height);
+                    return new Size(ReverseOrder ? arrangeSize.Width - offsetX : offsetX, arrangeSize.Height);
                 }
             }
             else
@@ -217,7 +218,7 @@ namespace ImmerseLib
                 }
                 else
                 {
-                    return new Size(arrangeSize.Width, offsetY);
+                    return new Size(arrangeSize.Width, ReverseOrder ? arrangeSize.Height - offsetY : offsetY);
                 }
             }
         }
