@@ -40,9 +40,9 @@ namespace ImmerseLib.View {
             set { 
                 if (value != _docModel) {
                     _docModel = value;
-                    // The transformer keeps the first model it was built with. Each later change
-                    // of model adds the same instance to LineTransformers again.
-                    if (mtf == null) mtf = new MarkupTextTransformer(_docModel);
+                    // A new model gets a transformer of its own in place of the old one.
+                    if (mtf != null) richTextBox1.TextArea.TextView.LineTransformers.Remove(mtf);
+                    mtf = new MarkupTextTransformer(_docModel);
                     richTextBox1.TextArea.TextView.LineTransformers.Add(mtf);
                 }
             }
@@ -83,6 +83,7 @@ namespace ImmerseLib.View {
                 richTextBox1.PreviewKeyDown += TextEditor_PreviewKeyDown;
                 richTextBox1.PreviewKeyUp += TextEditor_PreviewKeyUp;
                 this.Loaded += ImmersEditControl_Loaded;
+                this.Unloaded += ImmersEditControl_Unloaded;
             }
 
             Logger.Log(LogLevel.Debug, "IEC Construction end");
@@ -197,6 +198,10 @@ namespace ImmerseLib.View {
         private void ImmersEditControl_Loaded(object sender, RoutedEventArgs e) {
             AppSettings.instance.SettingsChange += instance_SettingsChange;
             
+        }
+
+        private void ImmersEditControl_Unloaded(object sender, RoutedEventArgs e) {
+            AppSettings.instance.SettingsChange -= instance_SettingsChange;
         }
 
         private void instance_SettingsChange(object sender, EventArgs e) {
@@ -364,10 +369,8 @@ namespace ImmerseLib.View {
         }
 
         private ICSharpCode.AvalonEdit.Document.TextSegment getWordAt(ICSharpCode.AvalonEdit.Document.TextDocument textDocument, int p) {
-            // An offset of 0 always returns null, so a word at the very start of the document gets
-            // no suggestions. GetCharAt(p) with p equal to TextLength would fall past the end of
-            // the document.
-            if (p > 0) {
+            // An offset at TextLength, past the last character, has no character under it.
+            if (p < textDocument.TextLength) {
                 char current = textDocument.GetCharAt(p);
                 if (isValidBoundaryChar(current)) {
                     // The scan walks left over word characters, which include apostrophe and
@@ -449,9 +452,9 @@ namespace ImmerseLib.View {
                         if (cleanWord.Equals("ImmersEd")) continue;
                         var ts = new ICSharpCode.AvalonEdit.Document.TextSegment();
                         ts.StartOffset = wordIndex;
-                        // The length comes from the uncleaned word, so the underline still covers
-                        // any leading or trailing quotes and dashes.
-                        ts.Length = word.Length;
+                        // The underline covers the cleaned word, without any leading or trailing
+                        // quotes and dashes.
+                        ts.Length = cleanWord.Length;
                         this.spellingErrors.Add(ts);
                     }
                     // lastIndex moves past the raw word, not the cleaned one, so the next search
