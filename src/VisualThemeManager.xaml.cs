@@ -32,9 +32,9 @@ namespace ImmerseLib
         {
             this.InitializeComponent();
             // The window is its own data context, so the XAML colour rectangles bind through the
-            // VisualThemeViewModel property.
-            this.DataContext = this;
+            // VisualThemeViewModel property, which is set first.
             _vtVM = vtVM;
+            this.DataContext = this;
 
             // The live collection is bound, so themes added, renamed or removed in the model
             // appear without resetting ItemsSource.
@@ -60,19 +60,22 @@ namespace ImmerseLib
         //Select Font Button pressed
         private void chooseFont(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.FontDialog chooseFontDialog = new System.Windows.Forms.FontDialog();
-            // The dialog always opens at 12 points, not at the theme's current size.
-            chooseFontDialog.Font = new System.Drawing.Font(
-                getDrawingFontFamily(_vtVM.FontFamily), 12);
-            
-            // Cancelling leaves the font and size unchanged.
-            if (chooseFontDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            using (System.Windows.Forms.FontDialog chooseFontDialog = new System.Windows.Forms.FontDialog())
+            using (System.Drawing.FontFamily currentFamily = getDrawingFontFamily(_vtVM.FontFamily))
+            using (System.Drawing.Font currentFont = new System.Drawing.Font(currentFamily, 12))
             {
-                return;
-            }
+                // The dialog always opens at 12 points, not at the theme's current size.
+                chooseFontDialog.Font = currentFont;
 
-            _vtVM.FontFamily = getMediaFontFamily(chooseFontDialog.Font.FontFamily);
-            _vtVM.FontSize = chooseFontDialog.Font.Size;
+                // Cancelling leaves the font and size unchanged.
+                if (chooseFontDialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+                {
+                    return;
+                }
+
+                _vtVM.FontFamily = getMediaFontFamily(chooseFontDialog.Font.FontFamily);
+                _vtVM.FontSize = chooseFontDialog.Font.Size;
+            }
             this.populateFontTextBox();
         }
 

@@ -390,10 +390,10 @@ namespace ImmerseLib.ViewModel
             //prevent redundant updates
             if (!themeName.Equals(_vt.ActiveThemeName))
             {
-                // Switching here leaves the CurrVisualTheme field as it was; only that property's
-                // setter updates it. This matters because nextTheme and previousTheme call this
-                // method directly.
+                // The CurrVisualTheme field follows the switch too, because nextTheme and
+                // previousTheme call this method directly and ResetChanges compares against it.
                 _vt.setActiveTheme(themeName);
+                _currVisualTheme = themeName;
                 updateThemeValues();
             }
         }
