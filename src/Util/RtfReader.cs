@@ -49,19 +49,17 @@ namespace ImmerseLib.Util
         }
 
         /// <summary>
-        /// Body text starts at the first pard node among the document group's children, or failing
-        /// that at the first par node. Header groups before it, such as the font table and
-        /// generator, are skipped. If neither node exists, an error is logged and extraction starts
-        /// at index 0.
+        /// Body text starts at the first pard node among the document group's children. If there
+        /// is none, an error is logged and extraction starts at index 0, where header groups such
+        /// as the font table and generator are skipped.
         /// </summary>
         private string ConvertToText(RtfTreeNode mainNode)
         {
             RtfTreeNode lastNode = mainNode.SelectSingleChildNode("pard");
             int index = mainNode.ChildNodes.IndexOf(lastNode);
-            index = index == -1 ? mainNode.ChildNodes.IndexOf(mainNode.SelectSingleChildNode("par")) : index; //Either pard or par could be the index begin at
             if (index < 0)
             {
-                Logger.Log(LogLevel.Error, LogCategory.IO, "Failed to find par node.");
+                Logger.Log(LogLevel.Error, LogCategory.IO, "Failed to find pard node.");
             }
             var result = new StringBuilder();
             // The tree's encoding decodes the \'hh byte escapes.
@@ -97,6 +95,11 @@ namespace ImmerseLib.Util
                                 && !node.Equals("colorschememapping")
                                 && !node.Equals("latentstyles")
                                 && !node.Equals("datastore")
+                                && !node.Equals("fonttbl")
+                                && !node.Equals("colortbl")
+                                && !node.Equals("stylesheet")
+                                && !node.Equals("info")
+                                && !node.Equals("generator")
                                 )
                             {
                                 extractText(res, child, 0, enc);

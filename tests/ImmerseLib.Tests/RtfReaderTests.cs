@@ -28,6 +28,15 @@ namespace ImmerseLib.Tests
         }
 
         [Fact]
+        public void RtfWithoutPardReadsFromItsFirstLineWithoutTheHeader()
+        {
+            string header = @"{\rtf1{\fonttbl{\f0 Courier New;}}{\*\generator ImmersEd 1.0.0;}\f0\fs24 ";
+
+            Assert.Equal("First" + Environment.NewLine + "Second", readBack(header + @"First\par Second}"));
+            Assert.Equal("Only", readBack(header + "Only}"));
+        }
+
+        [Fact]
         public void ForeignRtfKeepsItsStylesAsMarkersAndSkipsHeaderGroups()
         {
             string rtf = @"{\rtf1\ansi\ansicpg1252{\fonttbl{\f0 Arial;}}{\*\generator Other;}\pard Plain {\b bold} \i slanted\i0  caf\'e9\par Next}";
