@@ -5,6 +5,7 @@ using ICSharpCode.AvalonEdit.Folding;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 
@@ -26,9 +27,9 @@ namespace ImmerseLib.Model
         private const string regString = @"^::.*?(?=[\r\n])|\{:(?s:.{0,2000}?):\}";
         /// <summary>
         /// One DocumentNotes per TextDocument; a newer instance for the same document replaces the
-        /// entry.
+        /// entry, and an entry goes when its document is no longer used.
         /// </summary>
-        private static Dictionary<TextDocument, DocumentNotes> notesMapper = new Dictionary<TextDocument, DocumentNotes>();
+        private static ConditionalWeakTable<TextDocument, DocumentNotes> notesMapper = new ConditionalWeakTable<TextDocument, DocumentNotes>();
         public static readonly string NoteSingleOpen = string.Format("{0}{1}", innerChar, innerChar);
         public static readonly string NoteOpen = string.Format("{0}{1}", openChar, innerChar);
         public static readonly string NoteClose = string.Format("{0}{1}", innerChar, closeChar);
@@ -63,9 +64,10 @@ namespace ImmerseLib.Model
 
         public static DocumentNotes getNotes(TextDocument document)
         {
-            if (notesMapper.ContainsKey(document))
+            DocumentNotes notes;
+            if (notesMapper.TryGetValue(document, out notes))
             {
-                return notesMapper[document];
+                return notes;
             }
             return null;
         }
@@ -81,7 +83,8 @@ namespace ImmerseLib.Model
             this._document.LineCountChanged += _document_LineCountChanged;
             // -1 lies before every note, so every new folding starts closed.
             createNotes(-1);
-            notesMapper[document] = this;
+            notesMapper.Remove(document);
+            notesMapper.Add(document, this);
         }
 
         void _document_LineCountChanged(object sender, EventArgs e)
@@ -387,11 +390,12 @@ namespace ImmerseLib.Model
         }
 
         /// <summary>
-        /// Only the NoteSectionChanged handler is detached; LineCountChanged stays subscribed.
+        /// Detaches the note from NoteSectionChanged and LineCountChanged.
         /// </summary>
         public void dispose()
         {
             _docNotes.NoteSectionChanged -= this._noteChangeHandler;
+            _docNotes.LineCountChanged -= _docNotes_LineCountChanged;
         }
 
         private void notes_NoteSectionChanged(object sender, DocumentChangeEventArgs e)

@@ -59,6 +59,21 @@ namespace ImmerseLib.Tests
         }
 
         [Fact]
+        public void ANoteReplacedByARescanNoLongerFollowsTheLines()
+        {
+            TextDocument document = new TextDocument(text);
+            DocumentNotes notes = notesFor(document);
+            DocumentNote replaced = notes.Notes[0];
+            document.Insert(0, "::new note\n");
+            int line = replaced.Line;
+
+            document.Insert(document.Text.IndexOf("Intro"), "more\n");
+
+            Assert.Equal(4, notes.Notes[1].Line);
+            Assert.Equal(line, replaced.Line);
+        }
+
+        [Fact]
         public void TypingInsideANoteUpdatesItsLabel()
         {
             TextDocument document = new TextDocument(text);
