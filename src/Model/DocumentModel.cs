@@ -233,7 +233,7 @@ namespace ImmerseLib.Model
 
 			try
 			{
-				using (FileStream fs = new FileStream(fileName, FileMode.OpenOrCreate))
+				using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 				{
 					return loadDocument(fileName, fs);
 				}
@@ -322,11 +322,15 @@ namespace ImmerseLib.Model
 			}
 		}
 
-		private void saveDocumentToFile(string docText, string fullFilename, Encoding encoding)
+		/// <summary>
+		/// Returns whether the file itself was written.
+		/// </summary>
+		private bool saveDocumentToFile(string docText, string fullFilename, Encoding encoding)
 		{
 			int count = 0;
 			int maxretry = 5;
 			string filename = fullFilename;
+			bool saved = false;
 
 			StreamWriter writer = null;
 			
@@ -337,6 +341,7 @@ namespace ImmerseLib.Model
 					writer = new StreamWriter(filename, false, encoding);
 					writer.Write(docText);
 					writer.Close();
+					saved = true;
 					
 					if (AutoSaveModel.instance != null && !String.IsNullOrEmpty(AutoSaveModel.instance.BackupDir))
 					{
@@ -362,12 +367,18 @@ namespace ImmerseLib.Model
 						System.Threading.Thread.Sleep(50);
 					}
 				}
+				catch (UnauthorizedAccessException)
+				{
+					System.Windows.MessageBox.Show(String.Format("Oops! ImmersEd is not allowed to save the file to {0}. Is it read-only?", filename), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+					count = maxretry;
+				}
 				finally
 				{
 					if (writer != null)
 						writer.Close();
 				}
 			}
+			return saved;
 		}
 
 		private static bool IsFileLocked(IOException exception)
@@ -395,11 +406,11 @@ namespace ImmerseLib.Model
 				UTF8Encoding encoding = new UTF8Encoding();
 				string rtfText = RtfReader.convertToRtf(_te.Document.Text, _te.FontFamily.Source, _te.FontSize);
 
-				saveDocumentToFile(rtfText, fileName, encoding);
+				if (!saveDocumentToFile(rtfText, fileName, encoding)) return false;
 			}
 			else
 			{
-				saveDocumentToFile(_te.Text, fileName, FileEncoding);
+				if (!saveDocumentToFile(_te.Text, fileName, FileEncoding)) return false;
 			}
 			
 
@@ -511,7 +522,7 @@ namespace ImmerseLib.Model
 
 		private bool isParaSepChar(char c)
 		{
-			return ParagraphSeparatorRegex.IsMatch(c.ToString());
+			return c == '\n' || c == '\r';
 		}
 
 		private int getParagraphCount(string text)
