@@ -51,9 +51,10 @@ namespace ImmerseLib.Model
          * */
         public bool doReplace(bool sendUpdate, string replaceText)
         {
-            // A non-empty foundText that still matches FindString means the text at foundOffset is
-            // what gets replaced.
-            if(!string.IsNullOrEmpty(foundText) && string.Equals(foundText, FindString, MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)) {
+            // A non-empty foundText that still matches FindString, and still stands at foundOffset
+            // in the document, is what gets replaced.
+            if(!string.IsNullOrEmpty(foundText) && string.Equals(foundText, FindString, MatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)
+                && foundOffset + foundText.Length <= document.TextLength && document.GetText(foundOffset, foundText.Length) == foundText) {
                 // we have selected text to replace, so replace it!
                 document.Replace(foundOffset, foundText.Length, replaceText);
                 findStart = foundOffset + replaceText.Length;
