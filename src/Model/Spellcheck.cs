@@ -127,18 +127,20 @@ namespace ImmerseLib.Model
 
         public void addCustomDictWord(string word) {
             getSpellcheck().Add(word);
+            // The list is read before the file gains the word, so it is not listed twice.
+            ObservableCollection<string> customDict = CustomDict;
             StreamWriter outfile =
                 new StreamWriter(customDictFile, true);
             outfile.WriteLine(word);
             outfile.Close();
-            CustomDict.Add(word);
+            customDict.Add(word);
         }
 
 
         public void deleteCustomDictWord(string word) {
             // Added words are not removed from the live instance here, so it is disposed and
             // rebuilt later from the setting and the rewritten file.
-            getSpellcheck().Dispose();
+            if (spellcheck != null) spellcheck.Dispose();
             spellcheck = null;
             StreamWriter outfile =
                 new StreamWriter(customDictFile, false);
