@@ -363,6 +363,7 @@ namespace ImmerseLib.Util
 
                 switch (sextant) {
                     case 0:
+                    case 6: // a hue of 1 is a full turn, the same as 0
                         r = v;
                         g = mid1;
                         b = m;
