@@ -33,7 +33,7 @@ namespace ImmerseLib.View {
         MarkupTextTransformer mtf;
         DocumentModel _docModel;
 
-        public ICSharpCode.AvalonEdit.TextEditor TheTextEditor { get { return richTextBox1; } }
+        public ICSharpCode.AvalonEdit.TextEditor TheTextEditor { get { return textEditor; } }
 
         public DocumentModel DocModel {
             get { return _docModel; }
@@ -41,9 +41,9 @@ namespace ImmerseLib.View {
                 if (value != _docModel) {
                     _docModel = value;
                     // A new model gets a transformer of its own in place of the old one.
-                    if (mtf != null) richTextBox1.TextArea.TextView.LineTransformers.Remove(mtf);
+                    if (mtf != null) textEditor.TextArea.TextView.LineTransformers.Remove(mtf);
                     mtf = new MarkupTextTransformer(_docModel);
-                    richTextBox1.TextArea.TextView.LineTransformers.Add(mtf);
+                    textEditor.TextArea.TextView.LineTransformers.Add(mtf);
                 }
             }
         }
@@ -71,17 +71,17 @@ namespace ImmerseLib.View {
                 spellCheckVM.PropertyChanged += this.spellchecker_PropertyChanged;
                 spellCheckVM.CustomDict.CollectionChanged += CustomDict_CollectionChanged;
 
-                richTextBox1.Options.InheritWordWrapIndentation = false;
+                textEditor.Options.InheritWordWrapIndentation = false;
                 
                 // The renderer is added only when spell checking starts out active. After that,
                 // the SpellCheckActive change handler adds or removes it.
                 if (spellCheckVM.SpellCheckActive)
-                    richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
-                richTextBox1.TextArea.TextView.VisualLinesChanged += visualLinesChange;
+                    textEditor.TextArea.TextView.BackgroundRenderers.Add(sbr);
+                textEditor.TextArea.TextView.VisualLinesChanged += visualLinesChange;
 
-                richTextBox1.TextChanged += TextEditor_OnTextChanged;
-                richTextBox1.PreviewKeyDown += TextEditor_PreviewKeyDown;
-                richTextBox1.PreviewKeyUp += TextEditor_PreviewKeyUp;
+                textEditor.TextChanged += TextEditor_OnTextChanged;
+                textEditor.PreviewKeyDown += TextEditor_PreviewKeyDown;
+                textEditor.PreviewKeyUp += TextEditor_PreviewKeyUp;
                 this.Loaded += ImmersEditControl_Loaded;
                 this.Unloaded += ImmersEditControl_Unloaded;
             }
@@ -89,7 +89,7 @@ namespace ImmerseLib.View {
             Logger.Log(LogLevel.Debug, "IEC Construction end");
 
             //Workaround for Home/End move wrapping lines - replace command bindings wholesale
-            var commandBindings = richTextBox1.TextArea.DefaultInputHandler.CaretNavigation.CommandBindings;
+            var commandBindings = textEditor.TextArea.DefaultInputHandler.CaretNavigation.CommandBindings;
             // Single throws if AvalonEdit does not have exactly one binding for the command. Each
             // binding is removed first so that only the wrap-aware handler responds.
             CommandBinding existingBinding = commandBindings.Single(cb => cb.Command == EditingCommands.MoveToLineEnd);
@@ -110,7 +110,7 @@ namespace ImmerseLib.View {
         }
 
         private void MoveToNextLineWrap(object sender, ExecutedRoutedEventArgs e) {
-            TextArea textArea = richTextBox1.TextArea;
+            TextArea textArea = textEditor.TextArea;
             DocumentLine documentLine = textArea.Document.GetLineByNumber(textArea.Caret.Line);
             VisualLine visualLine = textArea.TextView.GetOrConstructVisualLine(documentLine);
             TextViewPosition caretPosition = textArea.Caret.Position;
@@ -136,7 +136,7 @@ namespace ImmerseLib.View {
         }
 
         void ExtendSelectWithMove(ExecutedRoutedEventHandler moveHandler, object sender, ExecutedRoutedEventArgs e) {
-            TextArea textArea = richTextBox1.TextArea;
+            TextArea textArea = textEditor.TextArea;
             // The offset is captured before the move so that the selection stretches from the old
             // caret position to the new one.
             int oldOffset = textArea.Caret.Offset;
@@ -150,7 +150,7 @@ namespace ImmerseLib.View {
         }
 
         private void MoveToPrevLineWrap(object sender, ExecutedRoutedEventArgs e) {
-            TextArea textArea = richTextBox1.TextArea;
+            TextArea textArea = textEditor.TextArea;
             DocumentLine documentLine = textArea.Document.GetLineByNumber(textArea.Caret.Line);
             VisualLine visualLine = textArea.TextView.GetOrConstructVisualLine(documentLine);
             TextViewPosition caretPosition = textArea.Caret.Position;
@@ -212,8 +212,8 @@ namespace ImmerseLib.View {
                 // The renderer is removed and added again so that the view redraws the underlines.
                 // Remove has no effect if the renderer was not present.
                 spellCheck();
-                richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
-                richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
+                textEditor.TextArea.TextView.BackgroundRenderers.Remove(sbr);
+                textEditor.TextArea.TextView.BackgroundRenderers.Add(sbr);
             }
         }
 
@@ -227,7 +227,7 @@ namespace ImmerseLib.View {
                 if (((SpellCheckSettingsViewModel)sender).SpellCheckActive)
                     updateSpellingErrors();
                 else 
-                    richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
+                    textEditor.TextArea.TextView.BackgroundRenderers.Remove(sbr);
             } else if (e.PropertyName.Equals("CurrDict")) {
                 updateSpellingErrors();
             }
@@ -236,18 +236,18 @@ namespace ImmerseLib.View {
         void TextBox_ContextMenuClosing(object sender, ContextMenuEventArgs e) {
             // The items are rebuilt on every open. Clearing them on close also detaches the
             // injected items, which are shared instances that get added again next time.
-            this.richTextBox1.ContextMenu.Items.Clear();
+            this.textEditor.ContextMenu.Items.Clear();
         }
 
         void spellingSuggestion_Click(object sender, RoutedEventArgs e, ICSharpCode.AvalonEdit.Document.TextSegment ts) {
-            var newWord = sender as MenuItem;
-            this.richTextBox1.Document.Replace(ts, (string)newWord.Header);
+            var suggestionItem = sender as MenuItem;
+            this.textEditor.Document.Replace(ts, (string)suggestionItem.Header);
         }
 
         void TextBox_ContextMenuOpening(object sender, ContextMenuEventArgs e) {
             // This clears any items left from a previous open, because Closing may not have run
             // first.
-            this.richTextBox1.ContextMenu.Items.Clear();
+            this.textEditor.ContextMenu.Items.Clear();
             if (isMousePosInSelection()) {
                 var cut = new MenuItem();
                 cut.Header = "Cut";
@@ -260,14 +260,14 @@ namespace ImmerseLib.View {
                 noteFromSel.Header = "Create Note from Selection";
                 noteFromSel.Command = ImmerseEdCommands.CreateNote;
 
-                this.richTextBox1.ContextMenu.Items.Add(noteFromSel);
+                this.textEditor.ContextMenu.Items.Add(noteFromSel);
 
-                this.richTextBox1.ContextMenu.Items.Add(cut);
-                this.richTextBox1.ContextMenu.Items.Add(copy);
+                this.textEditor.ContextMenu.Items.Add(cut);
+                this.textEditor.ContextMenu.Items.Add(copy);
             }
             else if (spellCheckVM.SpellCheckActive) {
                 ICSharpCode.AvalonEdit.Document.TextSegment ts = getWordAtMousePos();
-                String word = ts != null ? richTextBox1.Document.GetText(ts) : String.Empty;
+                String word = ts != null ? textEditor.Document.GetText(ts) : String.Empty;
                 if(!String.IsNullOrEmpty(word) && !spellcheck.getSpellcheck().Spell(word)) {
                     List<String> suggestions = spellcheck.getSpellcheck().Suggest(word);
                     //need to put extra suggestions into submenu
@@ -286,12 +286,12 @@ namespace ImmerseLib.View {
                         if (i == 5 && suggestions.Count > 5) {
                             moreSuggestions = new MenuItem();
                             moreSuggestions.Header = "More Suggestions";
-                            this.richTextBox1.ContextMenu.Items.Add(moreSuggestions);
+                            this.textEditor.ContextMenu.Items.Add(moreSuggestions);
                         }
                         if (moreSuggestions != null) {
                             moreSuggestions.Items.Add(newSuggestion);
                         } else {
-                            this.richTextBox1.ContextMenu.Items.Add(newSuggestion);
+                            this.textEditor.ContextMenu.Items.Add(newSuggestion);
                         }
                     }
                     var addToCustom = new MenuItem();
@@ -301,19 +301,19 @@ namespace ImmerseLib.View {
                     addToCustom.Click += (s, e1) => {
                         spellcheck.addCustomDictWord(word);
                         spellCheck();
-                        richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
-                        richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
+                        textEditor.TextArea.TextView.BackgroundRenderers.Remove(sbr);
+                        textEditor.TextArea.TextView.BackgroundRenderers.Add(sbr);
                     };
-                    this.richTextBox1.ContextMenu.Items.Add(addToCustom);
+                    this.textEditor.ContextMenu.Items.Add(addToCustom);
                     addToCustom = new MenuItem();
                     addToCustom.Header = "Ignore for this session";
                     addToCustom.Click += (s, e1) => {
                         spellcheck.ignoreWord(word);
                         spellCheck();
-                        richTextBox1.TextArea.TextView.BackgroundRenderers.Remove(sbr);
-                        richTextBox1.TextArea.TextView.BackgroundRenderers.Add(sbr);
+                        textEditor.TextArea.TextView.BackgroundRenderers.Remove(sbr);
+                        textEditor.TextArea.TextView.BackgroundRenderers.Add(sbr);
                     };
-                    this.richTextBox1.ContextMenu.Items.Add(addToCustom);
+                    this.textEditor.ContextMenu.Items.Add(addToCustom);
                 }
             }
 
@@ -322,40 +322,40 @@ namespace ImmerseLib.View {
                 var paste = new MenuItem();
                 paste.Header = "Paste";
                 paste.Command = ApplicationCommands.Paste;
-                this.richTextBox1.ContextMenu.Items.Add(paste);
+                this.textEditor.ContextMenu.Items.Add(paste);
             }
 
             //Generate list based on InjectedContextMenuItems field; can't just use WPF binding,
             //b/c this is child object not wired into UI tree
             foreach (var item in this.InjectedContextMenuItems)
-                this.richTextBox1.ContextMenu.Items.Add(item);
+                this.textEditor.ContextMenu.Items.Add(item);
         }
 
         private bool isMousePosInSelection() {
-            var pos = richTextBox1.GetPositionFromPoint(Mouse.GetPosition(richTextBox1));
+            var pos = textEditor.GetPositionFromPoint(Mouse.GetPosition(textEditor));
             if (pos != null) {
-                int offset = richTextBox1.Document.GetOffset(pos.Value.Line, pos.Value.Column);
+                int offset = textEditor.Document.GetOffset(pos.Value.Line, pos.Value.Column);
                 // The selection end is exclusive. An empty selection never matches, so the
                 // spelling branch runs instead.
-                if (offset >= richTextBox1.SelectionStart && offset < (richTextBox1.SelectionStart + richTextBox1.SelectionLength))
+                if (offset >= textEditor.SelectionStart && offset < (textEditor.SelectionStart + textEditor.SelectionLength))
                     return true;
             }
             return false;
         }
 
         private DocumentNote isMousePosOverNote() {
-            var pos = richTextBox1.GetPositionFromPoint(Mouse.GetPosition(richTextBox1));
+            var pos = textEditor.GetPositionFromPoint(Mouse.GetPosition(textEditor));
             if (pos != null) {
-                int offset = richTextBox1.Document.GetOffset(pos.Value.Line, pos.Value.Column);
+                int offset = textEditor.Document.GetOffset(pos.Value.Line, pos.Value.Column);
                 return this.DocModel.Notes.GetNoteFromOffset(offset);
             }
             return null;
         }
 
         private ICSharpCode.AvalonEdit.Document.TextSegment getWordAtMousePos() {
-            var pos = richTextBox1.GetPositionFromPoint(Mouse.GetPosition(richTextBox1));
+            var pos = textEditor.GetPositionFromPoint(Mouse.GetPosition(textEditor));
             if (pos != null) 
-                return getWordAt(richTextBox1.Document, richTextBox1.Document.GetOffset(pos.Value.Line, pos.Value.Column));
+                return getWordAt(textEditor.Document, textEditor.Document.GetOffset(pos.Value.Line, pos.Value.Column));
 
             return null;
         }
@@ -368,39 +368,38 @@ namespace ImmerseLib.View {
             return Char.IsLetterOrDigit(c);
         }
 
-        private ICSharpCode.AvalonEdit.Document.TextSegment getWordAt(ICSharpCode.AvalonEdit.Document.TextDocument textDocument, int p) {
+        private ICSharpCode.AvalonEdit.Document.TextSegment getWordAt(ICSharpCode.AvalonEdit.Document.TextDocument textDocument, int offset) {
             // An offset at TextLength, past the last character, has no character under it.
-            if (p < textDocument.TextLength) {
-                char current = textDocument.GetCharAt(p);
+            if (offset < textDocument.TextLength) {
+                char current = textDocument.GetCharAt(offset);
                 if (isValidBoundaryChar(current)) {
                     // The scan walks left over word characters, which include apostrophe and
                     // hyphen, until it reaches a non-word character or runs before offset 0.
-                    // wordEndIndex is reused here to hold the start of the word.
-                    int wordStartIndex = p - 1;
-                    while (wordStartIndex >= 0 && isValidWordChar(textDocument.GetCharAt(wordStartIndex)))
-                        wordStartIndex--;
-                    int wordEndIndex = wordStartIndex + 1;
+                    int scanIndex = offset - 1;
+                    while (scanIndex >= 0 && isValidWordChar(textDocument.GetCharAt(scanIndex)))
+                        scanIndex--;
+                    int wordStart = scanIndex + 1;
 
-                    // This reuses wordStartIndex as the forward scan. It ends one past the last
-                    // word character, or at TextLength.
-                    wordStartIndex = p + 1;
-                    while (wordStartIndex < textDocument.TextLength && isValidWordChar(textDocument.GetCharAt(wordStartIndex)))
-                        wordStartIndex++;
+                    // The same index then scans forward. It ends one past the last word
+                    // character, or at TextLength.
+                    scanIndex = offset + 1;
+                    while (scanIndex < textDocument.TextLength && isValidWordChar(textDocument.GetCharAt(scanIndex)))
+                        scanIndex++;
 
-                    int wordLength = wordStartIndex;
+                    int wordEnd = scanIndex;
                     // The end is stepped back over the exclusive end position, and over any
                     // trailing apostrophes or hyphens, until it rests on a letter or digit. This
-                    // is always reached because the character at p is a letter or digit.
-                    while (wordLength == textDocument.TextLength || !isValidBoundaryChar(textDocument.GetCharAt(wordLength)))
-                        wordLength--;
+                    // is always reached because the character at offset is a letter or digit.
+                    while (wordEnd == textDocument.TextLength || !isValidBoundaryChar(textDocument.GetCharAt(wordEnd)))
+                        wordEnd--;
 
-                    while (!isValidBoundaryChar(textDocument.GetCharAt(wordEndIndex)))
-                        wordEndIndex++;
+                    while (!isValidBoundaryChar(textDocument.GetCharAt(wordStart)))
+                        wordStart++;
 
                     // Both ends are trimmed back to a letter or digit, so a trailing apostrophe or
                     // hyphen is dropped. For "don't-" at offsets 10..15, the segment becomes
                     // 10..14, which is StartOffset 10 and Length 5.
-                    return new ICSharpCode.AvalonEdit.Document.TextSegment() { StartOffset = wordEndIndex, Length = wordLength - wordEndIndex + 1 };
+                    return new ICSharpCode.AvalonEdit.Document.TextSegment() { StartOffset = wordStart, Length = wordEnd - wordStart + 1 };
                 }
             }
             return null;
@@ -423,17 +422,17 @@ namespace ImmerseLib.View {
         private void spellCheck() {
             // The visual lines can only be read while they are valid. Errors from the previous
             // pass stay on screen until the next valid pass.
-            if (!richTextBox1.TextArea.TextView.VisualLinesValid) return;
+            if (!textEditor.TextArea.TextView.VisualLinesValid) return;
             spellingErrors.Clear();
             
-            var v1 = richTextBox1.TextArea.TextView.VisualLines;
+            var visualLines = textEditor.TextArea.TextView.VisualLines;
 
             var sc = spellcheck.getSpellcheck();
-            foreach (var vl in v1) {
+            foreach (var vl in visualLines) {
                 // This takes the text from the start of the first document line to the end of the
                 // last one, so a visual line that collapses several document lines is checked as
                 // one block.
-                var text = richTextBox1.Document.GetText(vl.FirstDocumentLine.Offset, vl.LastDocumentLine.EndOffset - vl.FirstDocumentLine.Offset);
+                var text = textEditor.Document.GetText(vl.FirstDocumentLine.Offset, vl.LastDocumentLine.EndOffset - vl.FirstDocumentLine.Offset);
                 int lastIndex = 0;
                 // Curly and prime apostrophes are folded into a plain apostrophe before splitting
                 // and checking. Each is a single char, so the offsets into the document stay
