@@ -35,8 +35,7 @@ namespace ImmerseLib
         /// <returns>the color</returns>
         public static Color getColor(IConfig config, string cfg_id)
         {
-            Color c = (Color)ColorConverter.ConvertFromString(config.Get(cfg_id));
-            return c;
+            return (Color)ColorConverter.ConvertFromString(config.Get(cfg_id));
         }
 
         private static string hexStringFromColor(Color c)
@@ -134,9 +133,7 @@ namespace ImmerseLib
 
             ms.Seek(0, SeekOrigin.Begin);
 
-            List<string> ls = (List<string>)bf.Deserialize(ms);
-
-            return ls;
+            return (List<string>)bf.Deserialize(ms);
         }
 
         /// <summary>

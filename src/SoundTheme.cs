@@ -48,7 +48,7 @@ namespace ImmerseLib
         {
             // Folder names are taken as the text after the last backslash, so a theme is known by
             // its folder name alone.
-            IEnumerable<String> themeFolders = new String[0];
+            IEnumerable<String> themeFolders;
             String folder = AppFolders.Instance.InstallSoundsDirectory;
             themeFolders = Directory.EnumerateDirectories(folder).OrderBy(s => s);
             addAvailableThemes( themeFolders.Select( theme => theme.Split('\\').Last() ));
@@ -116,9 +116,7 @@ namespace ImmerseLib
         /// <returns>current sound theme</returns>
         public String getActiveTheme()
         {
-            String sound = AppSettings.instance.getString("soundTheme");
-            
-            return sound;
+            return AppSettings.instance.getString("soundTheme");
         }
 
         /// <summary>
@@ -344,13 +342,11 @@ namespace ImmerseLib
                 {
                     return;
                 }
-                SdlDotNet.Audio.Sound s = null;
                 if (nextPlayer >= releasesound.Length)
                 {
                     nextPlayer = 0;
                 }
-                s = releasesound[nextPlayer];
-                playSound(s, false);
+                playSound(releasesound[nextPlayer], false);
             }
         }
 
@@ -390,7 +386,7 @@ namespace ImmerseLib
         /// </summary>
         public void playKeySound(Key key)
         {
-            bool useKeySound = true;
+            bool restart = true;
             SdlDotNet.Audio.Sound keySound = null;
             if (getActiveTheme().Equals(NoSoundsOption))
             {
@@ -419,13 +415,13 @@ namespace ImmerseLib
                         nextPlayer = 0;
                     }
                     keySound = keysound[nextPlayer];
-                    useKeySound = false;
+                    restart = false;
                 }
             }
             
 
             if(keySound != null){
-                playSound(keySound, useKeySound);
+                playSound(keySound, restart);
             }
         }
   

@@ -122,16 +122,14 @@ namespace ImmerseLib.Model
 
             // A new Regex is built on every call, so option changes take effect on the next
             // search.
-            Regex searchText = new Regex(toFind, options);
-
-            return searchText;
+            return new Regex(toFind, options);
         }
 
         private int find(string toFind, int startPos, bool backwards)
         {
-            Regex searchText = getFindRegex(toFind, backwards);
+            Regex findRegex = getFindRegex(toFind, backwards);
             // For a RightToLeft regex the start position is where the leftward scan begins.
-            Match matchOpportunity = searchText.Match(document.Text, startPos);
+            Match matchOpportunity = findRegex.Match(document.Text, startPos);
 
             if(matchOpportunity.Success) {
                 // The match begins exactly at the found text.
@@ -212,13 +210,13 @@ namespace ImmerseLib.Model
             findStart = 0;
 
             // Create the text matcher using the current options
-            Regex searchText = getFindRegex(findText, false);
+            Regex findRegex = getFindRegex(findText, false);
 
             // count how many matches succeeded so we can return that info
-            int matches = searchText.Matches(document.Text).Count;
+            int matches = findRegex.Matches(document.Text).Count;
 
             // Using Regex.Replace, perform all available replacements in one replace call
-            document.Text = searchText.Replace(document.Text, replaceText);
+            document.Text = findRegex.Replace(document.Text, replaceText);
 
             // The count comes from a separate Matches pass before the replace, using the same
             // regex and text.

@@ -34,7 +34,7 @@ namespace ImmerseLib.Util
             {
                 try
                 {
-                    var rtfTree = new Net.Sgoliver.NRtfTree.Core.RtfTree();
+                    var rtfTree = new RtfTree();
                     rtfTree.LoadRtfFile(fileName);
                     var firstNode = rtfTree.RootNode.FirstChild.SelectSingleChildGroup("*");
                     if (firstNode.ChildNodes[2].NodeKey.StartsWith("ImmersEd")) return true;
@@ -55,8 +55,8 @@ namespace ImmerseLib.Util
         /// </summary>
         private string ConvertToText(RtfTreeNode mainNode)
         {
-            RtfTreeNode lastNode = mainNode.SelectSingleChildNode("pard");
-            int index = mainNode.ChildNodes.IndexOf(lastNode);
+            RtfTreeNode pardNode = mainNode.SelectSingleChildNode("pard");
+            int index = mainNode.ChildNodes.IndexOf(pardNode);
             if (index < 0)
             {
                 Logger.Log(LogLevel.Error, LogCategory.IO, "Failed to find pard node.");
@@ -212,14 +212,13 @@ namespace ImmerseLib.Util
             System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
             sw.Start();
             StreamReader sr = new StreamReader(stream);
-            Net.Sgoliver.NRtfTree.Core.RtfTree rtfTree = new Net.Sgoliver.NRtfTree.Core.RtfTree();
+            RtfTree rtfTree = new RtfTree();
             string s = sr.ReadToEnd();
             s = Utils.getUnicodeUnescapedString(s);
             rtfTree.LoadRtfText(s);
             Logger.Log(LogLevel.Info, LogCategory.Performance, "Time to load rtf file: " + sw.ElapsedMilliseconds);
             sw.Restart();
-            string res ="";
-            res = ConvertToText(rtfTree.RootNode.FirstChild);
+            string res = ConvertToText(rtfTree.RootNode.FirstChild);
             Logger.Log(LogLevel.Info, LogCategory.Performance, "Time to convert rtf file: " + sw.ElapsedMilliseconds);
             return res;
         }
@@ -241,23 +240,22 @@ namespace ImmerseLib.Util
             string res = rtf + fontSizeCommand + " ";
 
 
-            string line = text;
             int curIndex = 0;
             bool italic = false, bold = false;
-            int indexBold = line.IndexOf('*', curIndex),
-                indexItalic = line.IndexOf('_', curIndex);
-            while (curIndex < line.Length)
+            int indexBold = text.IndexOf('*', curIndex),
+                indexItalic = text.IndexOf('_', curIndex);
+            while (curIndex < text.Length)
             {
                 // A missing marker has index -1, which Min would pick, so Max takes the other one
                 // instead. With both missing, the rest of the text is copied and neither toggle
                 // branch matches.
                 int index = Math.Min(indexBold, indexItalic);
                 if (index == -1) index = Math.Max(indexBold, indexItalic); //Check a second time, incase (b & i?), 
-                if (index == -1) index = line.Length;
+                if (index == -1) index = text.Length;
 
                 if (curIndex < index)
                 {
-                    res += Regex.Replace(Utils.getUnicodeEscapedString(line.Substring(curIndex, index - curIndex).Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}")), "\r\n|\n|\r", @"\par ");
+                    res += Regex.Replace(Utils.getUnicodeEscapedString(text.Substring(curIndex, index - curIndex).Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}")), "\r\n|\n|\r", @"\par ");
                     curIndex = index;
                 }
                 // The first '*' writes "\b " and the next writes "\b0 ". Trace for "a *b* c": "a
@@ -270,7 +268,7 @@ namespace ImmerseLib.Util
                     res += ' ';
                     bold = !bold;
                     ++curIndex;
-                    indexBold = line.IndexOf('*', curIndex);
+                    indexBold = text.IndexOf('*', curIndex);
                 }
                 if (index == indexItalic)
                 {
@@ -279,7 +277,7 @@ namespace ImmerseLib.Util
                     res += ' ';
                     italic = !italic;
                     ++curIndex;
-                    indexItalic = line.IndexOf('_', curIndex);
+                    indexItalic = text.IndexOf('_', curIndex);
                 }
             }
             res += endRtf;

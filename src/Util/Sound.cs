@@ -33,8 +33,7 @@ namespace ImmerseLib.Util
         /// </summary>
         public SdlDotNet.Audio.Sound getBufferForFile(String soundfile)
         {
-            SdlDotNet.Audio.Sound sound = new SdlDotNet.Audio.Sound(soundfile);
-            return sound;
+            return new SdlDotNet.Audio.Sound(soundfile);
 
         }
     }

@@ -49,8 +49,7 @@ namespace ImmerseLib.Util
             get
             {
                 var v = ApplicationAssembly.GetName().Version;
-                string versionString = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.{1}.{2} (r{3})", v.Major, v.Minor, v.Build, v.Revision);
-                return versionString;
+                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}.{1}.{2} (r{3})", v.Major, v.Minor, v.Build, v.Revision);
             }
         }
         /// <summary>
@@ -228,14 +227,14 @@ namespace ImmerseLib.Util
         public static object deserializeFromString(String str)
         {
             BinaryFormatter bf = new BinaryFormatter();
-            MemoryStream stream2 = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             byte[] bytes = Convert.FromBase64String(str);
-            stream2.Write(bytes, 0, bytes.Length);
+            stream.Write(bytes, 0, bytes.Length);
             // Write leaves the position at the end and Deserialize reads from the current
             // position, so the stream is rewound first. Invalid Base64 has already thrown
             // FormatException at FromBase64String.
-            stream2.Seek(0, SeekOrigin.Begin);
-            return bf.Deserialize(stream2);
+            stream.Seek(0, SeekOrigin.Begin);
+            return bf.Deserialize(stream);
 
         }
 
@@ -257,8 +256,7 @@ namespace ImmerseLib.Util
             if (h > 1)
                 h--;
 
-            Color complementaryColor = alterLuminance(0.4, h, s, l);
-            return complementaryColor;
+            return alterLuminance(0.4, h, s, l);
         }
 
         public static Color getLuminanceContrastColor(double targetDiff, Color inputColor) {
@@ -266,8 +264,7 @@ namespace ImmerseLib.Util
             double s;
             double l;
             RGBtoHSL(inputColor, out h, out s, out l);
-            Color complementaryColor = alterLuminance(targetDiff, h, s, l);
-            return complementaryColor;
+            return alterLuminance(targetDiff, h, s, l);
         }
 
         /// <summary>
