@@ -110,22 +110,19 @@ namespace ImmerseLib
         }
         private System.Drawing.FontFamily getDrawingFontFamily(System.Windows.Media.FontFamily mff)
         {
-            System.Drawing.FontFamily dff = new System.Drawing.FontFamily(mff.ToString());
-            return dff;
+            return new System.Drawing.FontFamily(mff.ToString());
         }
 
         //Select and return a new colour setting
         private Color chooseColorSetting(Color currentColor)
         {
             System.Windows.Forms.ColorDialog chooseColor = new System.Windows.Forms.ColorDialog();
-            Color mc = currentColor;
-            chooseColor.Color = System.Drawing.Color.FromArgb(mc.A, mc.R, mc.G, mc.B);
+            chooseColor.Color = System.Drawing.Color.FromArgb(currentColor.A, currentColor.R, currentColor.G, currentColor.B);
             // The dialog result is not checked; because Color was preset to the current colour,
             // Cancel hands back that same colour.
             chooseColor.ShowDialog();
-            Color cc = Color.FromArgb(chooseColor.Color.A, chooseColor.Color.R,
+            return Color.FromArgb(chooseColor.Color.A, chooseColor.Color.R,
                 chooseColor.Color.G, chooseColor.Color.B);
-            return cc;
         }
 
         //Delete selected theme.

@@ -43,9 +43,7 @@ namespace ImmerseLib.ViewModel
             {
                 if (_domainHash == 0 && GA_TrackingDomain != null)
                 {
-                    int a = 1, c = 0, o=0;
-
-                    a = 0;
+                    int a = 0, c = 0;
 
                     // Folds the domain's characters, last to first, into a 28-bit value. Each step
                     // shifts left by 6 and keeps the low 28 bits, adds the character code plus
@@ -53,8 +51,7 @@ namespace ImmerseLib.ViewModel
                     // bits 0 to 6.
                     for (var g = GA_TrackingDomain.Length - 1; g >= 0; g--)
                     {
-                        o = char.Parse(GA_TrackingDomain.Substring(g, 1));
-                        int chint = (int)o;
+                        int chint = GA_TrackingDomain[g];
                         a = ((a << 6) & 0xfffffff) + chint + (chint << 14);
                         c = a & 0xfe00000;
                         if (c != 0)
@@ -92,14 +89,11 @@ namespace ImmerseLib.ViewModel
             {
                 var random = new Random();
                 string cookie, urchinName, urchinValue;
-                var value = GetUnixEpoch(DateTime.Now);
-                string strValue = value.ToString();
-                cookie = string.Format("{0}.{1}.{2}.{3}.{4}.7", DomainHash, int.Parse(random.Next(1000000000).ToString()), strValue, strValue, strValue);
+                string strValue = GetUnixEpoch(DateTime.Now).ToString();
+                cookie = string.Format("{0}.{1}.{2}.{3}.{4}.7", DomainHash, random.Next(1000000000), strValue, strValue, strValue);
                 urchinName = "utmcsr=(direct)|utmccn=(direct)|utmcmd=(none)";
                 urchinValue = string.Format("{0}.{1}.1.1.{2}", DomainHash, strValue, urchinName);
-                string ret = Uri.EscapeDataString(string.Format("__utma={0};+__utmz={1};", cookie, urchinValue));
-                
-                return ret;
+                return Uri.EscapeDataString(string.Format("__utma={0};+__utmz={1};", cookie, urchinValue));
             }
         }
         #endregion
