@@ -95,43 +95,36 @@ namespace ImmerseLib
                 }
             }
 
+            double totalDesiredHeight = constrainableHeight + unconstrainableHeight;
+            // Resizing starts only when the stack overflows. With an infinite available
+            // height, as inside a scroll viewer, it never starts.
+            bool needsResizing = totalDesiredHeight > availableSize.Height;
+            // Height left for the constrained children after the others, never below
+            // zero.
+            double remainingHeight = Math.Max(availableSize.Height - unconstrainableHeight, 0);
+            foreach (UIElement child in _constrainableChildren)
             {
-                double totalDesiredHeight = constrainableHeight + unconstrainableHeight;
+
+                if (needsResizing)
                 {
-                    // Resizing starts only when the stack overflows. With an infinite available
-                    // height, as inside a scroll viewer, it never starts.
-                    bool needsResizing = totalDesiredHeight > availableSize.Height;
-                    {
-                        // Height left for the constrained children after the others, never below
-                        // zero.
-                        double remainingHeight = Math.Max(availableSize.Height - unconstrainableHeight, 0);
-                        foreach (UIElement child in _constrainableChildren)
-                        {
-
-                            if (needsResizing)
-                            {
-                                // Each constrained child gets a share of the remaining height in
-                                // proportion to what it asked for. Example: 300 available and 100
-                                // unconstrained leaves 200. Constrained children that asked for
-                                // 150 and 250 (a total of 500, which is over 300) get 150/400 ×
-                                // 200 = 75 and 250/400 × 200 = 125. When they all asked for
-                                // nothing, each gets nothing.
-                                double proportionalDesiredHeight = constrainableHeight > 0 ? child.DesiredSize.Height / constrainableHeight : 0;
-                                double actualChildHeight = proportionalDesiredHeight * remainingHeight;
-                                child.Measure(new Size(availableSize.Width, actualChildHeight));
-                            }
-
-                            // After a new measure, DesiredSize holds the reduced height, so the
-                            // panel reports the squeezed total.
-                            height += child.DesiredSize.Height;
-                            width = Math.Max(width, child.DesiredSize.Width);
-                        }
-                    }
-
-                    return new Size(width, height);
+                    // Each constrained child gets a share of the remaining height in
+                    // proportion to what it asked for. Example: 300 available and 100
+                    // unconstrained leaves 200. Constrained children that asked for
+                    // 150 and 250 (a total of 500, which is over 300) get 150/400 ×
+                    // 200 = 75 and 250/400 × 200 = 125. When they all asked for
+                    // nothing, each gets nothing.
+                    double proportionalDesiredHeight = constrainableHeight > 0 ? child.DesiredSize.Height / constrainableHeight : 0;
+                    double actualChildHeight = proportionalDesiredHeight * remainingHeight;
+                    child.Measure(new Size(availableSize.Width, actualChildHeight));
                 }
+
+                // After a new measure, DesiredSize holds the reduced height, so the
+                // panel reports the squeezed total.
+                height += child.DesiredSize.Height;
+                width = Math.Max(width, child.DesiredSize.Width);
             }
 
+            return new Size(width, height);
         }
 
 
