@@ -250,24 +250,24 @@ namespace ImmerseLib
             setValue(CFG_FILE_HISTORY, fileHistory);
         }
 
-        public void setVisualTheme(string p)
+        public void setVisualTheme(string theme)
         {
-            setValue(CFG_VISUAL_THEME, p);
+            setValue(CFG_VISUAL_THEME, theme);
         }
 
-        public void setSoundTheme(string p)
+        public void setSoundTheme(string theme)
         {
-            setValue(CFG_SOUND_THEME, p);
+            setValue(CFG_SOUND_THEME, theme);
         }
 
-        public void setPageMargin(double p)
+        public void setPageMargin(double margin)
         {
-            setValue(CFG_PAGE_MARGIN, p);
+            setValue(CFG_PAGE_MARGIN, margin);
         }
 
-        public void setLineWidth(double p)
+        public void setLineWidth(double width)
         {
-            setValue(CFG_LINE_WIDTH, p);
+            setValue(CFG_LINE_WIDTH, width);
         }
 
         public double getPageMargin()

@@ -140,9 +140,9 @@ namespace ImmerseLib
             return getConfig().Contains(cfg_id);
         }
 
-        public string getSetting(string p)
+        public string getSetting(string cfg_id)
         {
-            return getConfig().Get(p);
+            return getConfig().Get(cfg_id);
         }
 
         public void setDirect(string key, string value)

@@ -159,7 +159,7 @@ namespace ImmerseLib
         /// </summary>
         void instance_AppClosing(object sender, EventArgs e)
         {
-            setConfigValues(activeConfig);
+            recordActiveTheme(activeConfig);
             save();
         }
 
@@ -170,7 +170,7 @@ namespace ImmerseLib
         {
             // Runs on every key set in the active section; it only re-records the section name,
             // because the values are already stored in the source's section.
-            setConfigValues(activeConfig);
+            recordActiveTheme(activeConfig);
         }
 
         #region ISettingsBase
@@ -245,20 +245,20 @@ namespace ImmerseLib
             return AppSettings.instance.getSetting("visualTheme");
         }
 
-        internal void setActiveTheme(string p)
+        internal void setActiveTheme(string themeName)
         {
             foreach (IConfig config in source.Configs)
             {
-                if (config.Name.Equals(p))
+                if (config.Name.Equals(themeName))
                 {
-                    setConfigValues(config);
+                    recordActiveTheme(config);
                     setActiveConfig(config);
                     break;
                 }
             }
         }
 
-        private void setConfigValues(IConfig config)
+        private void recordActiveTheme(IConfig config)
         {
             AppSettings.instance.setVisualTheme(config.Name);
         }

@@ -493,11 +493,11 @@ namespace ImmerseLib.Model
 			sw.Restart();
 
 			int offset = e.Offset;
-			int index2 = offset + e.InsertionLength;
+			int afterOffset = offset + e.InsertionLength;
 
-			int wordDiffRemoved = getWordDiff(text, offset, index2, e.RemovedText);
+			int wordDiffRemoved = getWordDiff(text, offset, afterOffset, e.RemovedText);
 			//now try with the change text
-			int wordDiffInserted = getWordDiff(text, offset, index2, e.InsertedText);
+			int wordDiffInserted = getWordDiff(text, offset, afterOffset, e.InsertedText);
 
 			int wordCount = prevWordCount - wordDiffRemoved + wordDiffInserted;
 			sw.Stop();
@@ -536,11 +536,11 @@ namespace ImmerseLib.Model
 			sw.Restart();
 
 			int offset = e.Offset;
-			int index2 = offset + e.InsertionLength;
+			int afterOffset = offset + e.InsertionLength;
 
-			int paraDiffRemoved = getParagraphDiff(text, offset, index2, e.RemovedText);
+			int paraDiffRemoved = getParagraphDiff(text, offset, afterOffset, e.RemovedText);
 			//now try with the change text
-			int paraDiffInserted = getParagraphDiff(text, offset, index2, e.InsertedText);
+			int paraDiffInserted = getParagraphDiff(text, offset, afterOffset, e.InsertedText);
 
 			int paraCount = prevParagraphCount - paraDiffRemoved + paraDiffInserted;
 			sw.Stop();

@@ -467,15 +467,15 @@ namespace ImmerseLib.Model
             s = removeNoteMarkup(s);
 
             int colon = s.IndexOf(DocumentNotes.NoteSingleOpen[1]);
-            int returnChar = s.IndexOf('\n');
-            int returnChar2 = s.IndexOf('\r');
+            int lineFeed = s.IndexOf('\n');
+            int carriageReturn = s.IndexOf('\r');
 
             // A missing colon or line break counts as the end of the string.
             colon = colon == -1 ? s.Length : colon;
-            returnChar = returnChar == -1 ? s.Length : returnChar;
-            returnChar2 = returnChar2 == -1 ? s.Length : returnChar2;
+            lineFeed = lineFeed == -1 ? s.Length : lineFeed;
+            carriageReturn = carriageReturn == -1 ? s.Length : carriageReturn;
 
-            int index = Math.Min(Math.Min(colon, returnChar), returnChar2);
+            int index = Math.Min(Math.Min(colon, lineFeed), carriageReturn);
             // Labels are capped at 35 characters, e.g. a 50-character first line gives its first
             // 35.
             index = Math.Min(index, MaxLabelLength);

@@ -64,7 +64,7 @@ namespace ImmerseLib.Model
         private SessionTargetModel()
         {
             updateFromConfig();
-            DocumentModel.Instance.DocumentChange += _te_DocumentChanged;
+            DocumentModel.Instance.DocumentChange += Instance_DocumentChange;
             DocumentModel.Instance.DocumentContentChange
                 += Instance_DocumentContentChange;
             // Overwrites any restored base with the current document's count, so edits are
@@ -145,7 +145,7 @@ namespace ImmerseLib.Model
         /// Switching documents resets the base without changing session counts, so the new
         /// document's existing words are not counted as written.
         /// </summary>
-        private void _te_DocumentChanged(object sender, EventArgs e)
+        private void Instance_DocumentChange(object sender, EventArgs e)
         {
             BaseWordCount = DocumentModel.Instance.WordCount;
         }

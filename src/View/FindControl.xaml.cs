@@ -42,12 +42,12 @@ namespace ImmerseLib.View
             replaceAllButton.Click += new RoutedEventHandler(OnReplaceAllClick);
             replaceButton.Click += new RoutedEventHandler(OnReplaceClick);
             closeButton.Click += new RoutedEventHandler(OnCloseClick);
-            wholeWordsCheckBox.Unchecked += wholeWordsCheckBox_Unchecked;
+            wholeWordsCheckBox.Unchecked += wholeWordsCheckBox_CheckedChanged;
             // Checked and Unchecked share one handler so the finder always gets the current box
             // state.
-            wholeWordsCheckBox.Checked += wholeWordsCheckBox_Unchecked;
-            matchCaseCheckBox.Unchecked +=matchCaseCheckBox_Unchecked;
-            matchCaseCheckBox.Checked += matchCaseCheckBox_Unchecked;
+            wholeWordsCheckBox.Checked += wholeWordsCheckBox_CheckedChanged;
+            matchCaseCheckBox.Unchecked +=matchCaseCheckBox_CheckedChanged;
+            matchCaseCheckBox.Checked += matchCaseCheckBox_CheckedChanged;
             Loaded += (object sender, RoutedEventArgs e) =>
                 {
                     // Moves focus to the first focusable child when loaded, so typing can start
@@ -61,7 +61,7 @@ namespace ImmerseLib.View
             finder.FindString = findTextBox .Text;
         }
 
-        private void wholeWordsCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        private void wholeWordsCheckBox_CheckedChanged(object sender, RoutedEventArgs e)
         {
             // IsChecked is null only for a three-state box in the indeterminate state; then the
             // finder keeps its last value.
@@ -71,7 +71,7 @@ namespace ImmerseLib.View
             }
         }
 
-        private void matchCaseCheckBox_Unchecked(object sender, RoutedEventArgs e)
+        private void matchCaseCheckBox_CheckedChanged(object sender, RoutedEventArgs e)
         {
             if (matchCaseCheckBox.IsChecked.HasValue)
             {

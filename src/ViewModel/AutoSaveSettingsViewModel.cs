@@ -86,7 +86,7 @@ namespace ImmerseLib.ViewModel
         }
 
 
-        #region ControlSettingsViewModel Member
+        #region SettingsViewModelBase Members
 
         public override void ResetChanges()
         {
