@@ -114,9 +114,9 @@ namespace ImmerseLib.View {
             DocumentLine documentLine = textArea.Document.GetLineByNumber(textArea.Caret.Line);
             VisualLine visualLine = textArea.TextView.GetOrConstructVisualLine(documentLine);
             TextViewPosition caretPosition = textArea.Caret.Position;
-            // PositionAtLineEnd picks the earlier wrapped row when the column sits exactly on a
+            // IsAtEndOfLine picks the earlier wrapped row when the column sits exactly on a
             // wrap boundary.
-            TextLine caretLine = visualLine.GetTextLine(caretPosition.VisualColumn, caretPosition.PositionAtLineEnd);
+            TextLine caretLine = visualLine.GetTextLine(caretPosition.VisualColumn, caretPosition.IsAtEndOfLine);
 
             int offsetInLine = visualLine.GetRelativeOffset(caretPosition.VisualColumn);
 
@@ -127,9 +127,9 @@ namespace ImmerseLib.View {
             var tpos = visualLine.GetRelativeOffset(posInView);
             tpos += visualLine.FirstDocumentLine.Offset;
 
-            // isAtEndOfLine is true, so the caret stays at the end of this row instead of jumping
+            // IsAtEndOfLine is true, so the caret stays at the end of this row instead of jumping
             // to the start of the next wrapped row.
-            textArea.Caret.Position = new TextViewPosition(textArea.Document.GetLocation(tpos), posInView, true);
+            textArea.Caret.Position = new TextViewPosition(textArea.Document.GetLocation(tpos), posInView) { IsAtEndOfLine = true };
             // Clearing DesiredXPos makes the next Up or Down move measure from the new caret x
             // position.
             textArea.Caret.DesiredXPos = Double.NaN;
@@ -154,7 +154,7 @@ namespace ImmerseLib.View {
             DocumentLine documentLine = textArea.Document.GetLineByNumber(textArea.Caret.Line);
             VisualLine visualLine = textArea.TextView.GetOrConstructVisualLine(documentLine);
             TextViewPosition caretPosition = textArea.Caret.Position;
-            TextLine caretLine = visualLine.GetTextLine(caretPosition.VisualColumn, caretPosition.PositionAtLineEnd);
+            TextLine caretLine = visualLine.GetTextLine(caretPosition.VisualColumn, caretPosition.IsAtEndOfLine);
 
             var posInView = visualLine.GetTextLineVisualStartColumn(caretLine);
 

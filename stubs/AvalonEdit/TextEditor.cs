@@ -20,19 +20,18 @@ namespace ICSharpCode.AvalonEdit
 {
     public struct TextViewPosition
     {
-        public TextViewPosition(TextLocation location, int visualColumn, bool isAtEndOfLine = false)
+        public TextViewPosition(TextLocation location, int visualColumn)
             : this()
         {
             Line = location.Line;
             Column = location.Column;
             VisualColumn = visualColumn;
-            PositionAtLineEnd = isAtEndOfLine;
         }
 
         public int Line { get; private set; }
         public int Column { get; private set; }
         public int VisualColumn { get; private set; }
-        public bool PositionAtLineEnd { get; private set; }
+        public bool IsAtEndOfLine { get; set; }
     }
 
     public class TextEditorOptions
